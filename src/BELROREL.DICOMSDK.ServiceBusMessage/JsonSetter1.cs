@@ -43,7 +43,7 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage.Json
         {
             mData = new Dictionary<string, object>();
         }
-        public object this[string key]
+        public override object this[string key]
         {
             get
             {

@@ -69,6 +69,8 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage.Json
                 default:
                     if (IsDigit(ch) || ch == '-')
                         token = ReadNumber();
+                    else
+                        token = ReadLiteral();
                     break;
             }
             return token;
@@ -82,6 +84,8 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage.Json
             NextChar(); //Skip is \"
             while (ch != 34 && ch != -1) //not is \"
             {
+                if (ch == '\\')
+                    NextChar();
                 jsonStr += chStr;
                 NextChar();
             }
@@ -89,6 +93,25 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage.Json
             //记录token串
             token.value = jsonStr;
             return token;
+        }
+        public JsonToken ReadLiteral()
+        {
+            string word = "";
+            while (ch >= 'a' && ch <= 'z')
+            {
+                word += chStr;
+                NextChar();
+            }
+            switch (word)
+            {
+                case "true":
+                    return new JsonToken(JsonTokenType.TRUE, true);
+                case "false":
+                    return new JsonToken(JsonTokenType.FALSE, false);
+                case "null":
+                    return new JsonToken(JsonTokenType.NULL, null);
+            }
+            return new JsonToken(JsonTokenType.UNKNOW, word);
         }
         public JsonToken ReadNumber()
         {
