@@ -85,7 +85,26 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage.Json
             while (ch != 34 && ch != -1) //not is \"
             {
                 if (ch == '\\')
+                {
                     NextChar();
+                    switch (ch)
+                    {
+                        case 'b': chStr = "\b"; break;
+                        case 'f': chStr = "\f"; break;
+                        case 'n': chStr = "\n"; break;
+                        case 'r': chStr = "\r"; break;
+                        case 't': chStr = "\t"; break;
+                        case 'u':
+                            string hex = "";
+                            for (int i = 0; i < 4; i++)
+                            {
+                                NextChar();
+                                hex += chStr;
+                            }
+                            chStr = ((char)Convert.ToInt32(hex, 16)).ToString();
+                            break;
+                    }
+                }
                 jsonStr += chStr;
                 NextChar();
             }

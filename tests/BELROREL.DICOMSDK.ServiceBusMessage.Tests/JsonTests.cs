@@ -50,6 +50,7 @@ public class JsonTests
         Assert.Equal("x", array[0]);
         Assert.Equal("y/z", array[1]);
         Assert.Equal("", data["missing"]);
+        Assert.Equal("a\nb\tc\u00e9\"", ((JsonValue)JsonData.decode("{\"e\":\"a\\nb\\tc\\u00e9\\\"\"}"))["e"]);
 
         var nested = (JsonValue)((JsonValue)JsonData.decode("{\"o\":{\"n\":null,\"l\":[-12,false,[]]}}"))["o"];
         Assert.Null(nested["n"]);
