@@ -11,7 +11,6 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage.Json
     public class JsonReader
     {
         //json String
-        private object value;
         private string jsonString;
         private int loc;
         private int ch;
@@ -82,7 +81,7 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage.Json
             token.type = JsonTokenType.STRING;
             string jsonStr = "";
             NextChar(); //Skip is \"
-            while (ch != 34 && ch != -1) //not is \"
+            while (ch != '\"' && ch != -1) //not is \"
             {
                 if (ch == '\\')
                 {
@@ -180,7 +179,7 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage.Json
         }
         private bool IsWhiteSpace(int ch)
         {
-            return ch == 1 || ch == 9 || ch == 10 || ch == 13 || ch == 32;
+            return ch == 1 || ch == '\t' || ch == '\n' || ch == '\r' || ch == ' ';
         }
     }
 
