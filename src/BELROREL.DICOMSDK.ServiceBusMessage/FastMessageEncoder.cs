@@ -21,60 +21,42 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage
             {
                 //数值类型
                 var type = value.GetType();
-                int value_int = 0;
-                if (type == value_int.GetType())
+                if (type == typeof(int))
                 {
-                    value_int = (int)value;
-                    this.Set(Key, value_int);
+                    this.Set(Key, (int)value);
                     return;
                 }
-                uint value_uint = 0;
-                if (type == value_uint.GetType())
+                if (type == typeof(uint))
                 {
-                    value_uint = (uint)value;
-                    value_int = ((int)value_uint);
-                    this.Set(Key, value_int);
+                    this.Set(Key, (int)(uint)value);
                     return;
                 }
-                ushort value_ushort = 0;
-                if (type == value_ushort.GetType())
+                if (type == typeof(ushort))
                 {
-                    value_ushort = (ushort)value;
-                    value_int = value_ushort;
-                    this.Set(Key, value_int);
+                    this.Set(Key, (ushort)value);
                     return;
                 }
-                long value_long = 0;
-                if (type == value_long.GetType())
+                if (type == typeof(long))
                 {
-                    value_long = (long)value;
-                    value_int = ((int)value_long);
-                    this.Set(Key, value_int);
+                    this.Set(Key, (int)(long)value);
                     return;
                 }
-                ulong value_ulong = 0;
-                if (type == value_ulong.GetType())
+                if (type == typeof(ulong))
                 {
-                    value_ulong = (ulong)value;
-                    value_int = ((int)value_ulong);
-                    this.Set(Key, value_int);
+                    this.Set(Key, (int)(ulong)value);
                     return;
                 }
-                bool value_bool = false;
-                if (type == value_bool.GetType())
+                if (type == typeof(bool))
                 {
-                    value_bool = (bool)value;
-                    this.Set(Key, value_bool);
+                    this.Set(Key, (bool)value);
                     return;
                 }
-                string value_string = "";
-                if (type == value_string.GetType())
+                if (type == typeof(string))
                 {
                     this.Set(Key, value.ToString());
                     return;
                 }
-                string[] value_strings = { "" };
-                if (type == value_strings.GetType())
+                if (type == typeof(string[]))
                 {
                     this.Set(Key, (string[])value);
                     return;
