@@ -40,15 +40,15 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage.Json
 
         private JsonArray ParseArray()
         {
-            var jsonObject = new JsonArray();
+            var jsonArray = new JsonArray();
             NextToken();
             if (token.type == JsonTokenType.RIGHT_BRACKET)
             {
-                return jsonObject;
+                return jsonArray;
             }
             while (true)
             {
-                jsonObject.Add(ParseValue());
+                jsonArray.Add(ParseValue());
                 NextToken();
                 if (token.type == JsonTokenType.RIGHT_BRACKET)
                 {
@@ -64,7 +64,7 @@ namespace BELROREL.DICOMSDK.ServiceBusMessage.Json
                     return null;
                 }
             }
-            return jsonObject;
+            return jsonArray;
         }
 
 
